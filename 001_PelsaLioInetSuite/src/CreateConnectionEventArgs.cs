@@ -1,0 +1,7 @@
+namespace PelsaLio.InetSuite
+{
+	/// <summary>
+	/// Handler that lets the subscriber supply a connection instance.
+	/// </summary>
+	public delegate void CreateConnectionEventHandler(object sender, CreateConnectionEventArgs e);
+}

@@ -1,0 +1,26 @@
+namespace PelsaLio.InetSuite
+{
+    /// <summary>
+    /// For TXT queries, copies NS records into the authority section and adds address records for
+    /// their servers.
+    /// </summary>
+    public class DnsTXTCommandInfo : DnsCommandInfo
+    {
+        protected override void FillAdditionalRecords(DnsRecordList records, DnsMessage response)
+        {
+            foreach (DnsRecord record in records)
+            {
+                if (record is DnsNSRecord)
+                {
+                    response.NameServers.Add(record.Clone());
+                    AddARecord(((DnsNSRecord)record).NameServer, records, response);
+                }
+            }
+        }
+
+        public DnsTXTCommandInfo()
+            : base((int)DnsRecordType.TXT)
+            {
+            }
+    }
+}
