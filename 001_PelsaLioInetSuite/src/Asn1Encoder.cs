@@ -1,6 +1,7 @@
 using System.IO;
 using System.Security.Cryptography;
 using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Math;
 
 namespace PelsaLio.InetSuite {
 
@@ -12,18 +13,16 @@ namespace PelsaLio.InetSuite {
 		/// </summary>
 		public static byte[] EncodeRsaPrivateKey(RSAParameters rsaParams) {
 			DerInteger versionNumber = new DerInteger(0);
-			// A zero byte is prepended so the signed DER INTEGER stays positive when the high bit
-			// of the unsigned value is set.
-			DerInteger modulus = new DerInteger(BigIntegerHelper.AlignIntegerLength(rsaParams.Modulus, rsaParams.Modulus.Length + 1));
-			// The exponent gets no sign byte, so an exponent whose top bit is set would encode as
-			// negative.
-			DerInteger pubExp = new DerInteger(rsaParams.Exponent);
-			DerInteger privExp = new DerInteger(BigIntegerHelper.AlignIntegerLength(rsaParams.D, rsaParams.D.Length + 1));
-			DerInteger p1 = new DerInteger(BigIntegerHelper.AlignIntegerLength(rsaParams.P, rsaParams.P.Length + 1));
-			DerInteger p2 = new DerInteger(BigIntegerHelper.AlignIntegerLength(rsaParams.Q, rsaParams.Q.Length + 1));
-			DerInteger e1 = new DerInteger(BigIntegerHelper.AlignIntegerLength(rsaParams.DP, rsaParams.DP.Length + 1));
-			DerInteger e2 = new DerInteger(BigIntegerHelper.AlignIntegerLength(rsaParams.DQ, rsaParams.DQ.Length + 1));
-			DerInteger c = new DerInteger(BigIntegerHelper.AlignIntegerLength(rsaParams.InverseQ, rsaParams.InverseQ.Length + 1));
+			// Each value is taken as an unsigned magnitude; DER adds a zero sign byte only where
+			// the high bit is set.
+			DerInteger modulus = new DerInteger(new BigInteger(1, rsaParams.Modulus));
+			DerInteger pubExp = new DerInteger(new BigInteger(1, rsaParams.Exponent));
+			DerInteger privExp = new DerInteger(new BigInteger(1, rsaParams.D));
+			DerInteger p1 = new DerInteger(new BigInteger(1, rsaParams.P));
+			DerInteger p2 = new DerInteger(new BigInteger(1, rsaParams.Q));
+			DerInteger e1 = new DerInteger(new BigInteger(1, rsaParams.DP));
+			DerInteger e2 = new DerInteger(new BigInteger(1, rsaParams.DQ));
+			DerInteger c = new DerInteger(new BigInteger(1, rsaParams.InverseQ));
 
 			DerSequence asn = new DerSequence(
 				versionNumber,
@@ -47,7 +46,7 @@ namespace PelsaLio.InetSuite {
 		}
 
 		public static byte[] EncodeRsaPublicKey(RSAParameters rsaParams) {
-			DerInteger modulus = new DerInteger(BigIntegerHelper.AlignIntegerLength(rsaParams.Modulus, rsaParams.Modulus.Length + 1));
+			DerInteger modulus = new DerInteger(new BigInteger(1, rsaParams.Modulus));
 			DerInteger pubExp = new DerInteger(rsaParams.Exponent);
 
 			DerSequence asn = new DerSequence(modulus, pubExp);
@@ -72,7 +71,7 @@ namespace PelsaLio.InetSuite {
 			Asn1Encodable[] rsaOID = { oidObj, DerNull.Instance };
 			DerSequence oidSeq = new DerSequence(rsaOID);
 
-			DerInteger modulus = new DerInteger(BigIntegerHelper.AlignIntegerLength(rsaParams.Modulus, rsaParams.Modulus.Length + 1));
+			DerInteger modulus = new DerInteger(new BigInteger(1, rsaParams.Modulus));
 			DerInteger pubExp = new DerInteger(rsaParams.Exponent);
 			DerSequence keySeq = new DerSequence(modulus, pubExp);
 

@@ -67,7 +67,7 @@ namespace PelsaLio.InetSuite
 		{
 			foreach (MailUserAccountItem item in this.InnerList)
 			{
-				if (String.Compare(email, item.Email,MailUserAccountList.CaseInsensitive, System.Globalization.CultureInfo.InvariantCulture) == 0)
+				if (String.Compare(email, item.Email,this.CaseInsensitive, System.Globalization.CultureInfo.InvariantCulture) == 0)
 				{
 					return item;
 				}

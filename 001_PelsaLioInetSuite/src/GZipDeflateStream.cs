@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using ICSharpCode.SharpZipLib.Checksum;
+using ICSharpCode.SharpZipLib.Zip.Compression;
 
 namespace PelsaLio.InetSuite
 {
@@ -42,7 +44,7 @@ namespace PelsaLio.InetSuite
 			// The second argument asks for raw deflate output, since this class writes the gzip
 			// header and trailer itself.
 			this.deflater = new Deflater((int) level, true);
-			this.deflater.SetStrategy(strategy);
+			this.deflater.SetStrategy((DeflateStrategy)strategy);
 			this.WriteHeader(flags);
 		}
 
@@ -284,7 +286,7 @@ namespace PelsaLio.InetSuite
 			}
 
 			// The CRC and size cover the uncompressed input, as the trailer requires.
-			this.fileCrc.Update(buffer, offset, count);
+			this.fileCrc.Update(new ArraySegment<byte>(buffer, offset, count));
 			this.fileSize += count;
 		}
 	}

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using ICSharpCode.SharpZipLib.Checksum;
+using ICSharpCode.SharpZipLib.Zip.Compression;
 
 namespace PelsaLio.InetSuite
 {
@@ -58,7 +60,7 @@ namespace PelsaLio.InetSuite
 				if (countWritten > 0)
 				{
 					this.destination.Write(tmpBuf, 0, countWritten);
-					fileCrc.Update(tmpBuf, 0, countWritten);
+					fileCrc.Update(new ArraySegment<byte>(tmpBuf, 0, countWritten));
 					this.fileSize += countWritten;
 				}
 

@@ -13,7 +13,6 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
 using PelsaLio.InetSuite.Sspi;
-using PelsaLio.InetSuite.Crypto;
 namespace PelsaLio.InetSuite {
 #region UserConnection
 
@@ -475,10 +474,16 @@ public class TcpServer : Component {
             throw new TcpServerError("The server is already started", -300);
         }
         this.OnStarting(EventArgs.Empty);
-        // Active is true from this point on, because it only checks that the server thread exists.
-        // Started fires after the thread has started.
+        // Active only checks that the server thread exists, so a thread that fails to start is
+        // dropped again and the server stays inactive. Started fires after the thread has started.
         this.serverThread = new ServerThread(this);
-        this.serverThread.Start();
+        try {
+            this.serverThread.Start();
+        } catch {
+            this.serverThread.Dispose();
+            this.serverThread = null;
+            throw;
+        }
         this.OnStarted(EventArgs.Empty);
     }
 

@@ -120,7 +120,7 @@ namespace PelsaLio.InetSuite
 				}
 				else
 				{
-					string challenge = this.Encoder.EncodeToString("Username:", EncodeMethod.Base64);
+					string challenge = Encoder.EncodeToString("Username:", EncodeMethod.Base64);
 					this.SendResponse(connection, command, "334 " + challenge);
 				}
 				return;
@@ -131,7 +131,7 @@ namespace PelsaLio.InetSuite
 
 				connection.cramMD5Key = this.GenCramMD5Key();
 
-				string challenge = this.Encoder.EncodeToString(connection.cramMD5Key, EncodeMethod.Base64);
+				string challenge = Encoder.EncodeToString(connection.cramMD5Key, EncodeMethod.Base64);
 				this.SendResponse(connection, command, "334 " + challenge);
 				return;
 			}
@@ -376,7 +376,7 @@ namespace PelsaLio.InetSuite
 				if (StringUtils.IsEmpty(connection.userName)) 
 				{
 					connection.userName = data;
-					string challenge = this.Encoder.EncodeToString("Password:", EncodeMethod.Base64);
+					string challenge = Encoder.EncodeToString("Password:", EncodeMethod.Base64);
 					this.SendResponse(connection, command, "334 " + challenge);
 				}
 				else 
@@ -466,7 +466,7 @@ namespace PelsaLio.InetSuite
 						}
 						else 
 						{
-							string challenge = this.Encoder.EncodeToString(stream, EncodeMethod.Base64);
+							string challenge = Encoder.EncodeToString(stream, EncodeMethod.Base64);
 							this.SendResponse(connection, command, "334 " + challenge);
 						}
 					}
@@ -596,7 +596,7 @@ namespace PelsaLio.InetSuite
 			this.OnAuthenticate(e);
 			if (!e.Handled && (e.Account != null))
 			{
-				return HmacMd5.HMAC_MD5(key, e.Account.Password) == hash;
+				return CryptUtils.HMAC_MD5(key, e.Account.Password) == hash;
 			}
 			return e.IsAuthorized;
 		}
@@ -873,6 +873,12 @@ namespace PelsaLio.InetSuite
 		{
 			handled = true;
 			this.AcceptCommands(connection);
+			SmtpCommandConnection smtpConnection = (SmtpCommandConnection)connection;
+			if (smtpConnection.ConnectionState == SmtpConnectionState.Data)
+			{
+				smtpConnection.Reset();
+				this.ChangeState(smtpConnection, SmtpConnectionState.Helo);
+			}
 			this.SendResponse(connection, String.Empty, 
 				"552 Requested action aborted: exceeded storage allocation");
 		}

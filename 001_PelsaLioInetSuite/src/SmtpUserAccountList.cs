@@ -38,7 +38,7 @@ namespace PelsaLio.InetSuite
 				// Compares using the invariant culture with the list's case-insensitivity flag.
 				// Two null strings compare as equal, so a null email can match an account whose
 				// Email is null.
-				if (string.Compare(email, account.Email, SmtpUserAccountList.CaseInsensitive, CultureInfo.InvariantCulture) == 0)
+				if (string.Compare(email, account.Email, this.CaseInsensitive, CultureInfo.InvariantCulture) == 0)
 				{
 					return account;
 				}

@@ -159,7 +159,7 @@ namespace PelsaLio.InetSuite
                         needFlush = needFlush || s.Length > this.BatchSize + 3;
                         // 3 bytes are reserved per line for a possible stuffed dot plus CRLF; the
                         // check counts characters, not encoded bytes.
-                        if (needFlush || (stream.Length + 3 + s.Length <= this.BatchSize))
+                        if (needFlush || (stream.Length == 0) || (stream.Length + 3 + s.Length <= this.BatchSize))
                         {
 
                             if (s.Length > 0)
@@ -410,7 +410,7 @@ namespace PelsaLio.InetSuite
         /// <param name="command">Name of a command to send the response for.</param>
         /// <param name="args">Response arguments.</param>
         /// <param name="response">Response text to send.</param>
-        public void SendResponse(CommandConnection connection, string command, string response, object[] args)
+        public void SendResponse(CommandConnection connection, string command, string response, params object[] args)
         {
             SendResponse(connection, command, string.Format(response, args));
         }

@@ -5,6 +5,5 @@ namespace PelsaLio.InetSuite
 	/// </summary>
 	public delegate void TcpCommandEventHandler(object sender, TcpCommandEventArgs e);
     public delegate void TcpResponseEventHandler(object sender, TcpResponseEventArgs e);
-    public delegate void CreateCommandParamsEventHandler(object sender, CreateCommandParamsEventArgs e);
     public delegate void TcpCommandConnectionEventHandler(object sender, TcpCommandConnectionEventArgs e);
 }

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 using PelsaLio.InetSuite;
-using PelsaLio.InetSuite.Security;
 
 namespace PelsaLio.InetSuite.CryptApi
 {

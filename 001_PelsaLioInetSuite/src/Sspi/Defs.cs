@@ -236,7 +236,11 @@ namespace PelsaLio.InetSuite.Sspi {
 		UseTLS		= 0x0000004,
 		UseTLS11	= 0x0000008,
 		UseTLS12	= 0x0000010,
-		UseTLS13	= 0x0000020
+		UseTLS13	= 0x0000020,
+		/// <summary>
+		/// Not a protocol: the peer certificate passes whatever its chain status.
+		/// </summary>
+		IgnoreInvalidCertificate = 0x0000040
 	}
 
 	/// <summary>

@@ -1,0 +1,4 @@
+namespace PelsaLio.InetSuite
+{
+	public delegate void ServerErrorEventHandler(object sender, ServerErrorEventArgs e);
+}
