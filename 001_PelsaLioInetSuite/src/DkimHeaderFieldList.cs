@@ -26,7 +26,7 @@ namespace PelsaLio.InetSuite
 			int found = 0;
 			for (int i = FieldList.Count - 1; i >= 0; i--)
 			{
-				if (FieldList[i].Name == theName)
+				if (FieldList[i].Name.Trim() == theName)
 				{
 					if (found == used)
 					{

@@ -195,10 +195,6 @@ namespace PelsaLio.InetSuite
 					return;
 				}
 				this.owner.ReadConnection(connection);
-				if (connection.NeedClose)
-				{
-					this.CloseConnection(connection);
-				}
 			}
 			catch (Exception ex)
 			{

@@ -46,6 +46,13 @@ namespace PelsaLio.InetSuite
 			return new NetworkStream();
 		}
 
+		/// <summary>
+		/// Runs right after the connection is made, before OpenSession.
+		/// </summary>
+		protected virtual void AfterConnect()
+		{
+		}
+
 		protected virtual void OpenSession()
 		{
 		}
@@ -70,6 +77,7 @@ namespace PelsaLio.InetSuite
 			try
 			{
 				this.Connection.Open(this.GetEndPoint());
+				this.AfterConnect();
 				this.OpenSession();
 			}
 			catch

@@ -52,13 +52,13 @@ namespace PelsaLio.InetSuite
 			}
 		}
 
-		protected override void OpenSession()
+		protected override void AfterConnect()
 		{
 			if (this.IsTls)
 			{
 				this.Handshake();
 			}
-			base.OpenSession();
+			base.AfterConnect();
 		}
 
 		/// <summary>

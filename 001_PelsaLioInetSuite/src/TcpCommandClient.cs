@@ -35,10 +35,10 @@ namespace PelsaLio.InetSuite
 		{
 		}
 
-		protected override void OpenSession()
+		protected override void AfterConnect()
 		{
 			this.received.SetLength(0);
-			base.OpenSession();
+			base.AfterConnect();
 			this.ReadGreeting();
 		}
 
