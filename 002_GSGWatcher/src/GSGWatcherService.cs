@@ -444,10 +444,11 @@ namespace GSGWatcher
 
         protected override void OnStop()
         {
-            // Setting the event wakes the worker from its wait between checks.
+            // The stop flag is set before the event, so the worker that the event wakes from its
+            // wait between checks ends the loop instead of running one more check.
+            m_bStop = true;
             shutDownEvent.Set();
             m_objEventLogger.fnLog("******************** Stopping watcher service *********************", KEventLogger.INFORMATION, false);
-            m_bStop = true;
         }
 
         /// <summary>
