@@ -22,7 +22,7 @@ namespace InetSuite.Tests
                 {
                     string text = new StreamReader(e.Data).ReadToEnd();
                     lock (events) events.Add("read " + text.Trim());
-                    e.Connection.WriteDataAndClose(new MemoryStream(System.Text.Encoding.ASCII.GetBytes("bye\r\n")));
+                    e.Connection.WriteData(new MemoryStream(System.Text.Encoding.ASCII.GetBytes("hi\r\n")));
                 };
                 server.ConnectionWrite += (s, e) => { lock (events) events.Add("write"); };
                 server.ConnectionClosed += (s, e) => { lock (events) events.Add("closed"); closed.Set(); };
@@ -31,10 +31,10 @@ namespace InetSuite.Tests
                 using (LineClient client = new LineClient(server.Port))
                 {
                     client.Send("hello");
-                    Assert.Equal("bye\n", client.Reply());
-                    Assert.True(closed.WaitOne(5000));
+                    Assert.Equal("hi\n", client.Reply());
                 }
-                Assert.Equal(new[] { "accepted", "read hello", "closed" }, events.ToArray());
+                Assert.True(closed.WaitOne(5000));
+                Assert.Equal(new[] { "accepted", "read hello", "write", "closed" }, events.ToArray());
                 server.Stop();
                 Assert.Throws<TcpServerError>(() => server.Connections);
             }
