@@ -184,5 +184,26 @@ namespace InetSuite.Tests
             EncoderError error = Assert.Throws<EncoderError>(() => PelsaLio.InetSuite.Encoder.Decode("not*base64", EncodeMethod.Base64));
             Assert.Equal(EncoderError.ErrorWrongSymbolsCode, error.ErrorCode);
         }
+
+        [Fact]
+        public void TextAndDataHelpersWork()
+        {
+            byte[] bytes = Translator.GetBytes("\u00e4b", "utf-8");
+            Assert.Equal(new byte[] { 0xc3, 0xa4, 0x62 }, bytes);
+            Assert.Equal("\u00e4b", Translator.GetString(bytes, "utf-8"));
+            Assert.Equal("windows-1252", XmlUtils.GetXmlCharSet(new[] { "<?xml version=\"1.0\" encoding=\"windows-1252\"?>", "<a/>" }, "utf-8"));
+            Assert.Equal("utf-8", XmlUtils.GetXmlCharSet(new[] { "<a/>" }, "utf-8"));
+            Assert.True(IpAddressUtils.IsPrivateUseIP("172.20.1.1"));
+            Assert.False(IpAddressUtils.IsPrivateUseIP("172.32.1.1"));
+            Assert.Throws<SocketError>(() => IpAddressUtils.GetBindingIPAddress("no.such.address", false));
+            // RFC 2104 test vector.
+            Assert.Equal("750c783e6ab0b503eaa86e310a5db738", CryptUtils.HMAC_MD5("what do ya want for nothing?", "Jefe"));
+
+            MemoryStream stream = new MemoryStream();
+            EppUtils.WriteInt32(stream, 0x01020304);
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, stream.ToArray());
+            stream.Position = 0;
+            Assert.Equal(0x01020304, EppUtils.ReadInt32(stream));
+        }
     }
 }
