@@ -23,16 +23,12 @@ namespace PelsaLio.InetSuite.CryptApi
 	}
 
 	/// <summary>
-	/// Key specs and algorithm identifiers (ALG_ID) as the CryptoAPI defines them.
+	/// The key specs (ALG_ID) that the key calls take, as the CryptoAPI defines them.
 	/// </summary>
 	public enum ALG_ID : int
 	{
 		AT_KEYEXCHANGE = 1,
-		AT_SIGNATURE = 2,
-		CALG_MD5 = 0x00008003,
-		CALG_SHA1 = 0x00008004,
-		CALG_RSA_SIGN = 0x00002400,
-		CALG_RSA_KEYX = 0x0000a400
+		AT_SIGNATURE = 2
 	}
 
 	internal sealed class CryptEncodingTypes

@@ -34,8 +34,7 @@ namespace PelsaLio.InetSuite.Sspi
 				this.credentials = handle;
 			}
 
-			byte[] input = new byte[buffer.Length - buffer.Position];
-			buffer.Read(input, 0, input.Length);
+			byte[] input = TlsSspi.ReadInput(buffer);
 			using (SecBuffers inBuffers = new SecBuffers(1))
 			using (SecBuffers outBuffers = new SecBuffers(1))
 			{
@@ -62,10 +61,7 @@ namespace PelsaLio.InetSuite.Sspi
 				{
 					throw new SspiError(status);
 				}
-				byte[] token = outBuffers.GetProviderData(0);
-				buffer.SetLength(0);
-				buffer.Write(token, 0, token.Length);
-				buffer.Position = 0;
+				TlsSspi.WriteOutput(buffer, outBuffers.GetProviderData(0));
 				return status == SspiError.SEC_E_OK;
 			}
 		}

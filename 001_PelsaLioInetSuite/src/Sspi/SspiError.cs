@@ -10,8 +10,6 @@ namespace PelsaLio.InetSuite.Sspi
 	{
 		public const int SEC_E_OK = 0;
 		public const int SEC_I_CONTINUE_NEEDED = 0x00090312;
-		public const int SEC_I_COMPLETE_NEEDED = 0x00090313;
-		public const int SEC_I_COMPLETE_AND_CONTINUE = 0x00090314;
 		public const int SEC_I_CONTEXT_EXPIRED = 0x00090317;
 		public const int SEC_I_INCOMPLETE_CREDENTIALS = 0x00090320;
 		public const int SEC_I_RENEGOTIATE = 0x00090321;

@@ -402,14 +402,14 @@ namespace PelsaLio.InetSuite.Sspi
 			}
 		}
 
-		private static byte[] ReadInput(Stream stream)
+		internal static byte[] ReadInput(Stream stream)
 		{
 			byte[] result = new byte[stream.Length - stream.Position];
 			stream.Read(result, 0, result.Length);
 			return result;
 		}
 
-		private static void WriteOutput(Stream stream, byte[] data)
+		internal static void WriteOutput(Stream stream, byte[] data)
 		{
 			stream.SetLength(0);
 			stream.Write(data, 0, data.Length);
