@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Threading;
 using PelsaLio.InetSuite;
 using PelsaLio.InetSuite.Sspi;
 using Xunit;
@@ -24,20 +26,41 @@ namespace InetSuite.Tests
         }
 
         [Fact]
-        public void HandshakesAndNtlmEndInSspiErrorWithoutWindows()
+        public void ClientHandshakeAndNtlmEndInSspiErrorWithoutWindows()
         {
             using (TlsClientSspi client = new TlsClientSspi())
             {
                 client.TargetName = "localhost";
                 Assert.Throws<SspiError>(() => client.GenContext(new MemoryStream(), new CertificateList(false), false));
             }
-            using (TlsServerSspi server = new TlsServerSspi())
-            {
-                Assert.Throws<SspiError>(() => server.GenContext(new MemoryStream(new byte[] { 22, 3, 1 }), new CertificateList(false), false));
-            }
             using (NtAuthServerSspi ntlm = new NtAuthServerSspi())
             {
                 Assert.Throws<SspiError>(() => ntlm.GenChallenge("NTLM", new MemoryStream(new byte[] { 1 })));
+            }
+        }
+
+        [Fact]
+        public void ImplicitTlsServerAsksForItsCertificateThenEndsInSspiError()
+        {
+            using (SmtpServer server = new SmtpServer())
+            using (ManualResetEvent failed = new ManualResetEvent(false))
+            {
+                server.LocalBinding = "127.0.0.1";
+                server.Port = LineClient.FreePort();
+                server.UseTls = ServerTlsMode.Implicit;
+                bool asked = false;
+                Exception error = null;
+                server.GetCertificate += (s, e) => asked = true;
+                server.ServerError += (s, e) => { error = e.Exception; failed.Set(); };
+                server.Start();
+
+                using (LineClient client = new LineClient(server.Port))
+                {
+                    client.Send("\x16\x03\x01");
+                    Assert.True(failed.WaitOne(10000));
+                }
+                Assert.True(asked);
+                Assert.IsType<SspiError>(error);
             }
         }
     }

@@ -229,6 +229,15 @@ namespace PelsaLio.InetSuite.CryptApi
 	}
 
 	[StructLayout(LayoutKind.Sequential)]
+	public struct SSL_EXTRA_CERT_CHAIN_POLICY_PARA
+	{
+		public int cbSize;
+		public int dwAuthType;
+		public int fdwChecks;
+		public IntPtr pwszServerName;
+	}
+
+	[StructLayout(LayoutKind.Sequential)]
 	public struct CERT_CHAIN_POLICY_STATUS
 	{
 		public int cbSize;

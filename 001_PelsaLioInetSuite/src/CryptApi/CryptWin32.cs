@@ -64,7 +64,7 @@ namespace PelsaLio.InetSuite.CryptApi
 		/// of an OID string pointer. The boolean result only reports whether the check ran; the
 		/// verdict is in pPolicyStatus.
 		/// </summary>
-		[DllImport(CryptApiDll, EntryPoint = "CertVerifyCertificateChainPolicy", ExactSpelling = true, CharSet = CharSet.Ansi, 
+		[DllImport(CryptApiDll, EntryPoint = "CertVerifyCertificateChainPolicy", ExactSpelling = true, SetLastError = true, CharSet = CharSet.Ansi, 
 			 CallingConvention = CallingConvention.StdCall)]
 		public static extern bool CertVerifyCertificateChainPolicy(int pszPolicyOID, IntPtr pChainContext,
 			ref CERT_CHAIN_POLICY_PARA pPolicyPara, ref CERT_CHAIN_POLICY_STATUS pPolicyStatus);

@@ -94,27 +94,27 @@ namespace PelsaLio.InetSuite.Sspi
 		private const string Secur32Dll = "secur32.dll";
 
 		[DllImport(Secur32Dll, EntryPoint = "AcquireCredentialsHandleW", CharSet = CharSet.Unicode)]
-		private static extern int NativeAcquireCredentialsHandle(string principal, string moduleName, int usage, int logonID, ref AuthIdentity authdata, int keyCallback, int keyArgument, ref SecurityHandle handle, ref long timestamp);
+		private static extern int NativeAcquireCredentialsHandle(string principal, string moduleName, int usage, IntPtr logonID, ref AuthIdentity authdata, IntPtr keyCallback, IntPtr keyArgument, ref SecurityHandle handle, ref long timestamp);
 
 		public int AcquireCredentialsHandle(string principal, string moduleName, int usage, int logonID, ref AuthIdentity authdata, int keyCallback, int keyArgument, ref SecurityHandle handle, ref long timestamp)
 		{
-			return NativeAcquireCredentialsHandle(principal, moduleName, usage, logonID, ref authdata, keyCallback, keyArgument, ref handle, ref timestamp);
+			return NativeAcquireCredentialsHandle(principal, moduleName, usage, new IntPtr(logonID), ref authdata, new IntPtr(keyCallback), new IntPtr(keyArgument), ref handle, ref timestamp);
 		}
 
 		[DllImport(Secur32Dll, EntryPoint = "AcquireCredentialsHandleW", CharSet = CharSet.Unicode)]
-		private static extern int NativeAcquireCredentialsHandle(string principal, string moduleName, int usage, int logonID, IntPtr authData, int keyCallback, int keyArgument, ref SecurityHandle handle, ref long timestamp);
+		private static extern int NativeAcquireCredentialsHandle(string principal, string moduleName, int usage, IntPtr logonID, IntPtr authData, IntPtr keyCallback, IntPtr keyArgument, ref SecurityHandle handle, ref long timestamp);
 
 		public int AcquireCredentialsHandle(string principal, string moduleName, int usage, int logonID, IntPtr authData, int keyCallback, int keyArgument, ref SecurityHandle handle, ref long timestamp)
 		{
-			return NativeAcquireCredentialsHandle(principal, moduleName, usage, logonID, authData, keyCallback, keyArgument, ref handle, ref timestamp);
+			return NativeAcquireCredentialsHandle(principal, moduleName, usage, new IntPtr(logonID), authData, new IntPtr(keyCallback), new IntPtr(keyArgument), ref handle, ref timestamp);
 		}
 
 		[DllImport(Secur32Dll, EntryPoint = "AcquireCredentialsHandleW", CharSet = CharSet.Unicode)]
-		private static extern int NativeAcquireCredentialsHandle(string principal, string moduleName, int usage, int logonID, ref SChannelCred authdata, int keyCallback, int keyArgument, ref SecurityHandle handle, ref long timestamp);
+		private static extern int NativeAcquireCredentialsHandle(string principal, string moduleName, int usage, IntPtr logonID, ref SChannelCred authdata, IntPtr keyCallback, IntPtr keyArgument, ref SecurityHandle handle, ref long timestamp);
 
 		public int AcquireCredentialsHandle(string principal, string moduleName, int usage, int logonID, ref SChannelCred authdata, int keyCallback, int keyArgument, ref SecurityHandle handle, ref long timestamp)
 		{
-			return NativeAcquireCredentialsHandle(principal, moduleName, usage, logonID, ref authdata, keyCallback, keyArgument, ref handle, ref timestamp);
+			return NativeAcquireCredentialsHandle(principal, moduleName, usage, new IntPtr(logonID), ref authdata, new IntPtr(keyCallback), new IntPtr(keyArgument), ref handle, ref timestamp);
 		}
 
 		[DllImport(Secur32Dll, EntryPoint = "ApplyControlToken", CharSet = CharSet.Unicode)]

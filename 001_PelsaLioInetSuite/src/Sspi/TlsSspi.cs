@@ -17,7 +17,8 @@ namespace PelsaLio.InetSuite.Sspi
 		private const int SECPKG_CRED_INBOUND = 1;
 		private const int SECPKG_CRED_OUTBOUND = 2;
 		private const int SCHANNEL_SHUTDOWN = 1;
-		private const int CERT_CHAIN_POLICY_SSL = 4;
+		private const int AUTHTYPE_CLIENT = 1;
+		private const int AUTHTYPE_SERVER = 2;
 
 		internal static ISspiInterface Api = new Secur32();
 
@@ -149,23 +150,20 @@ namespace PelsaLio.InetSuite.Sspi
 		/// <summary>
 		/// One step of the handshake. buffer holds the peer's bytes from its position on, and
 		/// afterwards the token to send (from position 0). CredentialNeeded asks for the local
-		/// certificate, which comes with useCertificates and extraCerts on the next call.
+		/// certificate, which comes with useCertificates and extraCerts on the next call; a server
+		/// asks for it on its first step. Bytes the provider did not consume are kept for the next call.
 		/// </summary>
 		public SspiReturnCode GenContext(Stream buffer, CertificateList extraCerts, bool useCertificates)
 		{
+			byte[] input = this.TakeInput(buffer);
 			if (this.credentials.IsEmpty || useCertificates)
 			{
+				if (this.IsServer && !useCertificates)
+				{
+					this.pendingInput = input;
+					return SspiReturnCode.CredentialNeeded;
+				}
 				this.AcquireCredentials(useCertificates ? extraCerts : null);
-			}
-
-			byte[] input = ReadInput(buffer);
-			if (this.pendingInput != null)
-			{
-				byte[] joined = new byte[this.pendingInput.Length + input.Length];
-				Buffer.BlockCopy(this.pendingInput, 0, joined, 0, this.pendingInput.Length);
-				Buffer.BlockCopy(input, 0, joined, this.pendingInput.Length, input.Length);
-				input = joined;
-				this.pendingInput = null;
 			}
 
 			using (SecBuffers inBuffers = new SecBuffers(2))
@@ -181,7 +179,7 @@ namespace PelsaLio.InetSuite.Sspi
 
 				if (status == SspiError.SEC_E_INCOMPLETE_MESSAGE)
 				{
-					buffer.Position = 0;
+					WriteOutput(buffer, input);
 					return SspiReturnCode.AuthMoreDataNeeded;
 				}
 				if (status == SspiError.SEC_I_INCOMPLETE_CREDENTIALS)
@@ -210,13 +208,14 @@ namespace PelsaLio.InetSuite.Sspi
 					WriteOutput(buffer, extra);
 					return SspiReturnCode.EncodeNeeded;
 				}
+				this.pendingInput = extra;
 				return SspiReturnCode.OK;
 			}
 		}
 
 		/// <summary>
-		/// Checks the peer's certificate chain with the SSL policy; IgnoreInvalidCertificate
-		/// lets any chain pass.
+		/// Checks the peer's certificate chain with the SSL policy: CertificateFlags name the checks
+		/// to skip and a client checks TargetName; IgnoreInvalidCertificate lets any chain pass.
 		/// </summary>
 		private void VerifyPeer()
 		{
@@ -235,28 +234,38 @@ namespace PelsaLio.InetSuite.Sspi
 			CERT_CHAIN_PARA chainPara = new CERT_CHAIN_PARA();
 			chainPara.cbSize = Marshal.SizeOf(typeof(CERT_CHAIN_PARA));
 			IntPtr chain = IntPtr.Zero;
+			bool passed = false;
 			if (!CryptWin32.CertGetCertificateChain(0, certContext, 0, IntPtr.Zero, ref chainPara, (int)this.CertChainFlags, 0, ref chain))
 			{
 				this.StatusCode = CryptWin32.GetLastError();
 			}
 			else
 			{
+				SSL_EXTRA_CERT_CHAIN_POLICY_PARA sslPara = new SSL_EXTRA_CERT_CHAIN_POLICY_PARA();
+				sslPara.cbSize = Marshal.SizeOf(typeof(SSL_EXTRA_CERT_CHAIN_POLICY_PARA));
+				sslPara.dwAuthType = this.IsServer ? AUTHTYPE_CLIENT : AUTHTYPE_SERVER;
+				sslPara.fdwChecks = (int)this.CertificateFlags;
+				sslPara.pwszServerName = Marshal.StringToHGlobalUni((this as TlsClientSspi)?.TargetName);
+				IntPtr extraPara = Marshal.AllocHGlobal(sslPara.cbSize);
 				try
 				{
+					Marshal.StructureToPtr(sslPara, extraPara, false);
 					CERT_CHAIN_POLICY_PARA policyPara = new CERT_CHAIN_POLICY_PARA();
 					policyPara.cbSize = Marshal.SizeOf(typeof(CERT_CHAIN_POLICY_PARA));
-					policyPara.dwFlags = (int)this.CertificateFlags;
+					policyPara.pvExtraPolicyPara = extraPara;
 					CERT_CHAIN_POLICY_STATUS policyStatus = new CERT_CHAIN_POLICY_STATUS();
 					policyStatus.cbSize = Marshal.SizeOf(typeof(CERT_CHAIN_POLICY_STATUS));
-					CryptWin32.CertVerifyCertificateChainPolicy(CERT_CHAIN_POLICY_SSL, chain, ref policyPara, ref policyStatus);
-					this.StatusCode = policyStatus.dwError;
+					passed = CryptWin32.CertVerifyCertificateChainPolicy(CryptWin32.CERT_CHAIN_POLICY_SSL, chain, ref policyPara, ref policyStatus);
+					this.StatusCode = passed ? policyStatus.dwError : CryptWin32.GetLastError();
 				}
 				finally
 				{
 					CryptWin32.CertFreeCertificateChain(chain);
+					Marshal.FreeHGlobal(extraPara);
+					Marshal.FreeHGlobal(sslPara.pwszServerName);
 				}
 			}
-			this.Certified = (this.StatusCode == 0) || ignoreInvalid;
+			this.Certified = (passed && (this.StatusCode == 0)) || ignoreInvalid;
 		}
 
 		protected virtual bool RequiresPeerCertificate
@@ -310,7 +319,7 @@ namespace PelsaLio.InetSuite.Sspi
 		/// </summary>
 		public SspiReturnCode Decrypt(Stream source, Stream destination, Stream extra)
 		{
-			byte[] input = ReadInput(source);
+			byte[] input = this.TakeInput(source);
 			while (input != null && input.Length > 0)
 			{
 				using (SecBuffers buffers = new SecBuffers(4))
@@ -407,6 +416,23 @@ namespace PelsaLio.InetSuite.Sspi
 			byte[] result = new byte[stream.Length - stream.Position];
 			stream.Read(result, 0, result.Length);
 			return result;
+		}
+
+		/// <summary>
+		/// Reads the input of stream from its position, after the bytes kept from the last call.
+		/// </summary>
+		private byte[] TakeInput(Stream stream)
+		{
+			byte[] input = ReadInput(stream);
+			if (this.pendingInput != null)
+			{
+				byte[] joined = new byte[this.pendingInput.Length + input.Length];
+				Buffer.BlockCopy(this.pendingInput, 0, joined, 0, this.pendingInput.Length);
+				Buffer.BlockCopy(input, 0, joined, this.pendingInput.Length, input.Length);
+				input = joined;
+				this.pendingInput = null;
+			}
+			return input;
 		}
 
 		internal static void WriteOutput(Stream stream, byte[] data)
