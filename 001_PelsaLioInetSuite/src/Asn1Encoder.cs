@@ -47,7 +47,7 @@ namespace PelsaLio.InetSuite {
 
 		public static byte[] EncodeRsaPublicKey(RSAParameters rsaParams) {
 			DerInteger modulus = new DerInteger(new BigInteger(1, rsaParams.Modulus));
-			DerInteger pubExp = new DerInteger(rsaParams.Exponent);
+			DerInteger pubExp = new DerInteger(new BigInteger(1, rsaParams.Exponent));
 
 			DerSequence asn = new DerSequence(modulus, pubExp);
 
@@ -72,7 +72,7 @@ namespace PelsaLio.InetSuite {
 			DerSequence oidSeq = new DerSequence(rsaOID);
 
 			DerInteger modulus = new DerInteger(new BigInteger(1, rsaParams.Modulus));
-			DerInteger pubExp = new DerInteger(rsaParams.Exponent);
+			DerInteger pubExp = new DerInteger(new BigInteger(1, rsaParams.Exponent));
 			DerSequence keySeq = new DerSequence(modulus, pubExp);
 
 			DerBitString keyBit = new DerBitString(keySeq);
@@ -100,18 +100,19 @@ namespace PelsaLio.InetSuite {
 				}
 
 				// The modulus length without its sign byte sets the target sizes. Primes, CRT
-				// exponents and the coefficient get half that length, for example 64 bytes for a
-				// 128-byte modulus, and d gets the full length.
+				// exponents and the coefficient, read without a sign byte, get half that length rounded
+				// up, for example 64 bytes for a 128-byte modulus and 63 for a 125-byte one, and d gets
+				// the full length.
 				var alignedLength = BigIntegerHelper.GetAlignedIntegerLength(((DerInteger)seq[1]).Value.ToByteArray());
 				byte[] modulus = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[1]).Value.ToByteArray(), alignedLength);
 				// The exponent is left-padded to 3 bytes, so 65537 comes out as {0x01,0x00,0x01}.
 				byte[] pubExp = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[2]).Value.ToByteArray(), 3);
 				byte[] privExp = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[3]).Value.ToByteArray(), alignedLength);
-				byte[] p1 = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[4]).Value.ToByteArray(), alignedLength / 2);
-				byte[] p2 = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[5]).Value.ToByteArray(), alignedLength / 2);
-				byte[] e1 = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[6]).Value.ToByteArray(), alignedLength / 2);
-				byte[] e2 = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[7]).Value.ToByteArray(), alignedLength / 2);
-				byte[] coef = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[8]).Value.ToByteArray(), alignedLength / 2);
+				byte[] p1 = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[4]).Value.ToByteArrayUnsigned(), (alignedLength + 1) / 2);
+				byte[] p2 = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[5]).Value.ToByteArrayUnsigned(), (alignedLength + 1) / 2);
+				byte[] e1 = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[6]).Value.ToByteArrayUnsigned(), (alignedLength + 1) / 2);
+				byte[] e2 = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[7]).Value.ToByteArrayUnsigned(), (alignedLength + 1) / 2);
+				byte[] coef = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[8]).Value.ToByteArrayUnsigned(), (alignedLength + 1) / 2);
 
 				RSAParameters rsaParams = new RSAParameters() {
 					Modulus = modulus, Exponent = pubExp, D = privExp,

@@ -30,6 +30,7 @@ namespace PelsaLio.InetSuite
 
 		private void InitStream()
 		{
+			this.inflater.Reset();
 			this.fileCrc.Reset();
 			this.fileSize = 0;
 			// Clearing the buffer and flags lets a following gzip member in the same input be
@@ -457,11 +458,17 @@ namespace PelsaLio.InetSuite
 				this.isTrailer = WriteData(buffer, startFrom, count, ref offset);
 			}
 
-			// A completed trailer resets state so a concatenated gzip member can follow in later
-			// writes.
+			// A completed trailer resets state so a concatenated gzip member can follow; the bytes
+			// after the trailer are the start of that member.
 			if (this.isTrailer && WriteTrailer(buffer, startFrom, count, offset))
 			{
+				int rest = (int) (this.rawData.Length - 8);
 				InitStream();
+				if (rest > 0)
+				{
+					this.totalWritten -= rest;
+					Write(buffer, startFrom + count - rest, rest);
+				}
 			}
 		}
 	}

@@ -81,31 +81,20 @@ namespace InetSuite.Tests
         }
 
         [Fact]
-        public void RsaKeyRoundTripsThroughAsn1Encoder()
+        public void OpensslKeyWithExponent3AndOddLengthRoundTrips()
         {
-            using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024))
+            // openssl genrsa -3 1000, in PKCS#1 DER: a 125-byte modulus and a 62-byte coefficient
+            byte[] der = Convert.FromBase64String(
+                "MIICSgIBAAJ+ALC6AxWP7J2uKKJmj5VnhpTYgorvPc1GJRj+nx3JBso0+LWZU1eQWO81iPpEX/YXU7hZhhiDnbh2bkpZOQqXZl1gOhGKJkWApE8B/o4bkswEvCEnEfnz6tm71foDLNPBZpHfDGovDetoUrOJj9gJ3aK48wENBoqakICNS67FAgEDAn110VdjtUhpHsXBmbUORQRjOwGx9NPeLsNl/xS+hgSGzfsju4zlCuX0zltRguqkD40lkQQQV756+Z7cO3tcZN0nJI+3U7JyuX9KxXISG/RhjhfiIqWU6qelx2o+8NK63iVwIlA6ourICPmX4X8d6bapVCZZW16k8q45gE8R6wI/Dh0/HfCQhgbhbylNG2i1ztDtrkZlaKi1WXMik+ZWEuJrDoHfHjzqo72Qi8hKvBkTV52I8pJa5AUGKCykRbDdAj8MhWpEjfwUkoj2NYy4CjvVaMHqB42w8d6V7e4itUPd2Qkf58x11VAKAcpQh2yVEhf0BzHG6KkUjihi/aiPYwkCPwlo1L6gYFlZ659w3hJFzongnnQu7kXFzjuiFw1EOWHsR18BP2l98cJ+YF0wMdK7YjppBfcMPJgDWXAdwtkgkwI/CFjxgwlSuGGwpCOzJVwn45sr8VpedfaUY/P0FyOCk+YGFUUy+TjgBqvcNa+duLa6oq92hJsbYwlwQf5wX5dbAj8Aysm7t/86tBGvI97xAOSqbO4oSPxUfSbf4jXkBRWSoSpnI8x2QUSb3curwnWGDgZyESu/ned8Fxh6MEYmJeg=");
+            RSAParameters key = Asn1Encoder.DecodeRsaPrivateKey(der);
+            Assert.Equal(new byte[] { 0, 0, 3 }, key.Exponent);
+            foreach (byte[] half in new[] { key.P, key.Q, key.DP, key.DQ, key.InverseQ })
             {
-                RSAParameters key = rsa.ExportParameters(true);
-                RSAParameters decoded = Asn1Encoder.DecodeRsaPrivateKey(Asn1Encoder.EncodeRsaPrivateKey(key));
-                Assert.Equal(key.Modulus, Trim(decoded.Modulus));
-                Assert.Equal(key.D, Trim(decoded.D));
-                Assert.Equal(key.InverseQ, Trim(decoded.InverseQ));
-
-                RSAParameters pub = Asn1Encoder.DecodeRsaPublicKey(Asn1Encoder.EncodeRsaPublicKey(key));
-                Assert.Equal(key.Modulus, Trim(pub.Modulus));
+                Assert.Equal(63, half.Length);
             }
-        }
-
-        private static byte[] Trim(byte[] value)
-        {
-            int start = 0;
-            while (start < value.Length - 1 && value[start] == 0)
-            {
-                start++;
-            }
-            byte[] result = new byte[value.Length - start];
-            Array.Copy(value, start, result, 0, result.Length);
-            return result;
+            Assert.Equal(der, Asn1Encoder.EncodeRsaPrivateKey(key));
+            Assert.Equal(key.Exponent, Asn1Encoder.DecodeRsaPublicKey(Asn1Encoder.EncodeRsaPublicKey(key)).Exponent);
+            Assert.Equal(key.Modulus, Asn1Encoder.DecodePublicKeyInfo(Asn1Encoder.EncodePublicKeyInfo(key)).Modulus);
         }
 
         [Fact]
@@ -149,6 +138,26 @@ namespace InetSuite.Tests
             byte[] gz = compressed.ToArray();
             gz[gz.Length - 8] ^= 0xff;
             Assert.ThrowsAny<Exception>(() => Inflate(gz));
+        }
+
+        [Fact]
+        public void GzipInflateReadsConcatenatedMembers()
+        {
+            // printf 'first member\n' | gzip -c; printf 'second member\n' | gzip -c
+            byte[] first = Convert.FromBase64String("H4sIAAAAAAAAA0vLLCouUchNzU1KLeICAKf0hQoNAAAA");
+            byte[] second = Convert.FromBase64String("H4sIAAAAAAAAAytOTc7PS1HITc1NSi3iAgA2GEsODgAAAA==");
+            byte[] both = new byte[first.Length + second.Length];
+            first.CopyTo(both, 0);
+            second.CopyTo(both, first.Length);
+            Assert.Equal("first member\nsecond member\n", Encoding.ASCII.GetString(Inflate(both)));
+
+            MemoryStream output = new MemoryStream();
+            using (GZipInflateStream inflate = new GZipInflateStream(output))
+            {
+                inflate.Write(first, 0, first.Length);
+                inflate.Write(second, 0, second.Length);
+            }
+            Assert.Equal("first member\nsecond member\n", Encoding.ASCII.GetString(output.ToArray()));
         }
 
         private static byte[] Inflate(byte[] gz)
