@@ -23,6 +23,7 @@ public class UserConnection : Connection {
     byte[] readBuffer;
     int readBytes;
     Stream writeData;
+    bool sending;
     internal ServerThread owner;
 
     protected override void Dispose(bool disposing) {
@@ -75,8 +76,9 @@ public class UserConnection : Connection {
                 return true;
             }
             // This must be checked before the new data is appended. Otherwise the append itself
-            // would make a send look like it was already in progress.
-            bool writeInProgress = (this.writeData.Length - this.writeData.Position) > 0;
+            // would make a send look like it was already in progress. A send still under way
+            // counts too: its EndWrite sends what is appended now.
+            bool writeInProgress = this.sending || (this.writeData.Length - this.writeData.Position) > 0;
             if ((data != null) && (data.Length - data.Position > 0)) {
                 // A negative size, or one larger than what remains in the source, means "copy
                 // everything left". For example, 10 bytes left with size 50 copies 10.
@@ -137,18 +139,22 @@ public class UserConnection : Connection {
 
     /// <summary>
     /// The close flag is set before writing, so it is already in place when the queued data
-    /// finishes sending.
+    /// finishes sending; the lock keeps a send that ends meanwhile from seeing the flag alone.
     /// </summary>
     public void WriteDataAndClose(Stream data) {
         this.UpdateTimeTicks();
-        this.needClose = true;
-        this.NetworkStream.Write(data);
+        lock (this) {
+            this.needClose = true;
+            this.NetworkStream.Write(data);
+        }
     }
 
     public void WriteDataAndCloseSession(Stream data) {
         this.UpdateTimeTicks();
-        this.needCloseSession = true;
-        this.NetworkStream.Write(data);
+        lock (this) {
+            this.needCloseSession = true;
+            this.NetworkStream.Write(data);
+        }
     }
 
     /// <summary>
@@ -220,6 +226,7 @@ public class UserConnection : Connection {
                 WriteState state = new WriteState();
                 state.Connection = this;
                 state.ToWrite = toWrite;
+                this.sending = true;
                 this.Socket.BeginSend(buffer, 0, toWrite, SocketFlags.None, new AsyncCallback(writeCallback), state);
                 return true;
             } else {
@@ -232,6 +239,7 @@ public class UserConnection : Connection {
         lock (this) {
             int toWrite = ((WriteState)ar.AsyncState).ToWrite;
             int written = 0;
+            this.sending = false;
             if (this.Socket != null) {
                 written = this.Socket.EndSend(ar);
                 this.DoSleep(written);

@@ -207,16 +207,25 @@ namespace PelsaLio.InetSuite
 			UserConnection connection = ((UserConnection.WriteState)ar.AsyncState).Connection;
 			try
 			{
-				if (!connection.EndWrite(ar))
+				// The flags are read with the end of the write, under the lock that
+				// WriteDataAndClose holds while it sets a flag and queues its data.
+				bool needClose;
+				bool needCloseSession;
+				lock (connection)
 				{
-					return;
+					if (!connection.EndWrite(ar))
+					{
+						return;
+					}
+					needClose = connection.NeedClose;
+					needCloseSession = connection.needCloseSession;
 				}
-				if (connection.NeedClose)
+				if (needClose)
 				{
 					this.CloseConnection(connection);
 					return;
 				}
-				if (connection.needCloseSession)
+				if (needCloseSession)
 				{
 					connection.needCloseSession = false;
 					connection.NetworkStream.Close(true);

@@ -16,6 +16,7 @@ namespace InetSuite.Tests
                 server.LocalBinding = "127.0.0.1";
                 server.Port = LineClient.FreePort();
                 List<string> events = new List<string>();
+                ManualResetEvent written = new ManualResetEvent(false);
                 ManualResetEvent closed = new ManualResetEvent(false);
                 server.ConnectionAccepted += (s, e) => { lock (events) events.Add("accepted"); };
                 server.ConnectionRead += (s, e) =>
@@ -24,7 +25,7 @@ namespace InetSuite.Tests
                     lock (events) events.Add("read " + text.Trim());
                     e.Connection.WriteData(new MemoryStream(System.Text.Encoding.ASCII.GetBytes("hi\r\n")));
                 };
-                server.ConnectionWrite += (s, e) => { lock (events) events.Add("write"); };
+                server.ConnectionWrite += (s, e) => { lock (events) events.Add("write"); written.Set(); };
                 server.ConnectionClosed += (s, e) => { lock (events) events.Add("closed"); closed.Set(); };
                 server.Start();
 
@@ -32,6 +33,7 @@ namespace InetSuite.Tests
                 {
                     client.Send("hello");
                     Assert.Equal("hi\n", client.Reply());
+                    Assert.True(written.WaitOne(5000));
                 }
                 Assert.True(closed.WaitOne(5000));
                 Assert.Equal(new[] { "accepted", "read hello", "write", "closed" }, events.ToArray());
