@@ -102,12 +102,12 @@ namespace PelsaLio.InetSuite {
 				// The modulus length without its sign byte sets the target sizes. Primes, CRT
 				// exponents and the coefficient, read without a sign byte, get half that length rounded
 				// up, for example 64 bytes for a 128-byte modulus and 63 for a 125-byte one, and d gets
-				// the full length.
+				// the full length, also read without a sign byte.
 				var alignedLength = BigIntegerHelper.GetAlignedIntegerLength(((DerInteger)seq[1]).Value.ToByteArray());
 				byte[] modulus = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[1]).Value.ToByteArray(), alignedLength);
 				// The exponent is left-padded to 3 bytes, so 65537 comes out as {0x01,0x00,0x01}.
 				byte[] pubExp = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[2]).Value.ToByteArray(), 3);
-				byte[] privExp = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[3]).Value.ToByteArray(), alignedLength);
+				byte[] privExp = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[3]).Value.ToByteArrayUnsigned(), alignedLength);
 				byte[] p1 = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[4]).Value.ToByteArrayUnsigned(), (alignedLength + 1) / 2);
 				byte[] p2 = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[5]).Value.ToByteArrayUnsigned(), (alignedLength + 1) / 2);
 				byte[] e1 = BigIntegerHelper.AlignIntegerLength(((DerInteger)seq[6]).Value.ToByteArrayUnsigned(), (alignedLength + 1) / 2);

@@ -426,6 +426,7 @@ namespace PelsaLio.InetSuite
 				Source[pos] = theValue + " " + trimmedValue;
 			}
 
+			Parse(HeaderStart, Source);
 		}
 
 		/// <summary>

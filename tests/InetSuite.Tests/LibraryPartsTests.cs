@@ -51,8 +51,11 @@ namespace InetSuite.Tests
             Assert.Equal("first part second part", list.GetFieldValue("Subject"));
             Assert.Equal("utf-8", list.GetFieldValueItem(list.GetFieldValue("Content-Type"), "charset"));
 
+            list.AddFieldItem("From", "x", "y", true);
+            Assert.Equal("first part second part", list.GetFieldValue("Subject"));
             list.AddField("X-Test", "yes");
             Assert.Equal("yes", list.GetFieldValue("x-test"));
+            Assert.Equal("X-Test: yes", source[source.IndexOf("") - 1]);
             Assert.Equal(-1, list.GetFieldIndex("Missing"));
         }
 
@@ -95,6 +98,14 @@ namespace InetSuite.Tests
             Assert.Equal(der, Asn1Encoder.EncodeRsaPrivateKey(key));
             Assert.Equal(key.Exponent, Asn1Encoder.DecodeRsaPublicKey(Asn1Encoder.EncodeRsaPublicKey(key)).Exponent);
             Assert.Equal(key.Modulus, Asn1Encoder.DecodePublicKeyInfo(Asn1Encoder.EncodePublicKeyInfo(key)).Modulus);
+
+            // openssl genpkey, 1024 bits: d has 127 bytes and its top bit set
+            der = Convert.FromBase64String(
+                "MIICWwIBAAKBgQC0LNyhlONkcf/KlM7j8Th1CBFe6UcvfvTq5DepqYTFPoCVNxprZPWxXkP6RWGTcLYC7klmbSXZHM2/YeF6+UbvtPrx/zgT+66UfMH2XHYHu3Vilyu+Y9ozWzhTueW18xBM23WAzikjphB21CQISg5ibswvgeyreYDjiWLEHfA73QIDAQABAoGAAIOcQY3GNFQq8a4JBRd8HMFgI1AxFs6a7kymaAKG0XVDMqnMln/cP5xQP1eRVrVcn5eEeBlZoUv2vlQOK6aocCdvQdwJHqOoMAM1bl7Jwqi3yJ5zz8d7dQ5h1V+9kAPkQPKAcfZ54lFeJm5GRHgZeDHvcYyzlB5Kjv18waZmz9UCQQDZp0GpEZ2hLo5Sxi+ZfC7snsbrwrzyGKfNArolRUUGsG3svEJWyc9YY58F/huAFFfBfZRApYWUiSksPBMYD5bDAkEA0+s+T1Vz69l14NHqDhdaNOfxl6epbVNKEGn0hEkpHUowCZDoU/0LZwuUJM6pNNdp8562b6Xax0rZyaXRqYX43wJADcM1s6sZfIelGDbP67SegvfHPEEkEWrdsWjqvFCU/MdLLBz7VOGN6tjhxU88De07X1DBfxT4TVwe7l0eF/dkYQJAF3j39tuVMmtsxhEaJqNph3ClbtHQT16pVnYV8k0UM71S4sxdH2hoyeobZ5RIY6T0hFpxBJ7PQ8HDq7UlKuy+6wJAN1cKqzSgLxaXIKtz/4UabjyD33rmCLqbAo1hghKivJiyhcbgy9xvzYuCmy6s2n2WR7NxuCzWuo+E1BVLQcLVzg==");
+            key = Asn1Encoder.DecodeRsaPrivateKey(der);
+            Assert.Equal(128, key.D.Length);
+            Assert.Equal(0, key.D[0]);
+            Assert.Equal(der, Asn1Encoder.EncodeRsaPrivateKey(key));
         }
 
         [Fact]
