@@ -240,6 +240,7 @@ namespace PelsaLio.InetSuite
 			{
 				((AttachmentBody)clone).FileName = FileName;
 				((AttachmentBody)clone).ContentID = ContentID;
+				((AttachmentBody)clone).AttachmentName = AttachmentName;
 			}
 
 			base.CreateBody(ref clone);
