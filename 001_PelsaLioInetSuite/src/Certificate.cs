@@ -698,14 +698,18 @@ namespace PelsaLio.InetSuite
 
 			this.isTimerExpired = false;
 
-			this.ContextPtr = CryptWin32.CertCreateCertificateContext(
+			IntPtr createdPtr = CryptWin32.CertCreateCertificateContext(
 				CryptEncodingTypes.PKCS_7_ASN_ENCODING |
 				CryptEncodingTypes.X509_ASN_ENCODING, encoded, length);
 
-			// Duplication adds a second reference to the context created above, while Dispose
-			// frees only one. The zero check covers a failed create, because duplicating a null
-			// context yields null.
-			this.ContextPtr = CryptWin32.CertDuplicateCertificateContext(this.ContextPtr);
+			// Duplication adds a second reference to the context created above; the created
+			// reference is released right after, so Dispose frees the last one. The zero check
+			// covers a failed create, because duplicating a null context yields null.
+			this.ContextPtr = CryptWin32.CertDuplicateCertificateContext(createdPtr);
+			if (createdPtr != IntPtr.Zero)
+			{
+				CryptWin32.CertFreeCertificateContext(createdPtr);
+			}
 
 			if (this.ContextPtr == IntPtr.Zero)
 			{
@@ -754,8 +758,12 @@ namespace PelsaLio.InetSuite
 				blob.FromStream(ms);
 				// 65537 is the same X.509 and PKCS#7 encoding combination used in the other
 				// constructor.
-				this.ContextPtr = CryptWin32.CertCreateCertificateContext(65537, blob.Data, blob.DataSize);
-				this.ContextPtr = CryptWin32.CertDuplicateCertificateContext(this.ContextPtr);
+				IntPtr createdPtr = CryptWin32.CertCreateCertificateContext(65537, blob.Data, blob.DataSize);
+				this.ContextPtr = CryptWin32.CertDuplicateCertificateContext(createdPtr);
+				if (createdPtr != IntPtr.Zero)
+				{
+					CryptWin32.CertFreeCertificateContext(createdPtr);
+				}
 				if (this.ContextPtr == IntPtr.Zero)
 				{
 					throw new CryptError(CryptWin32.GetLastErrorText("CertDuplicateCertificateContext"), CryptWin32.GetLastError());
