@@ -601,6 +601,16 @@ namespace PelsaLio.InetSuite
 
 			signedCms.CheckSignature(cms, !IsVerifyCertificates);
 			signedCms.CheckHash();
+			if (certificate != null)
+			{
+				foreach (SignerInfo signerInfo in signedCms.SignerInfos)
+				{
+					if (signerInfo.Certificate != null && !string.Equals(signerInfo.Certificate.Thumbprint, cms[0].Thumbprint, StringComparison.OrdinalIgnoreCase))
+					{
+						throw new CryptographicException("The message is not signed by the specified certificate");
+					}
+				}
+			}
 			return signedCms.ContentInfo?.Content;
 		}
 
@@ -715,6 +725,16 @@ namespace PelsaLio.InetSuite
 
 			signedCms.CheckSignature(cms, !IsVerifyCertificates);
 			signedCms.CheckHash();
+			if (certificate != null)
+			{
+				foreach (SignerInfo signerInfo in signedCms.SignerInfos)
+				{
+					if (signerInfo.Certificate != null && !string.Equals(signerInfo.Certificate.Thumbprint, cms[0].Thumbprint, StringComparison.OrdinalIgnoreCase))
+					{
+						throw new CryptographicException("The message is not signed by the specified certificate");
+					}
+				}
+			}
 		}
 
 		/// <summary>
