@@ -16,6 +16,7 @@ namespace PelsaLio.InetSuite
 		private long fileSize;
 		private Stream destination;
 		private long totalWritten;
+		private bool trailerWritten;
 
 		/// <summary>
 		/// Writes the low 32 bits little-endian, as the gzip trailer needs; sizes above 4 GB wrap,
@@ -187,7 +188,11 @@ namespace PelsaLio.InetSuite
 		{
 			// The trailer is written on Close, so a stream that is never closed produces gzip data
 			// without a trailer; the destination itself is not closed here.
-			this.WriteTrailer();
+			if (!this.trailerWritten)
+			{
+				this.trailerWritten = true;
+				this.WriteTrailer();
+			}
 			base.Close();
 		}
 
