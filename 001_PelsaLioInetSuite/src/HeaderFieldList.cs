@@ -342,7 +342,7 @@ namespace PelsaLio.InetSuite
 			// Drops the first and last chars when both are quote symbols; they need not be the
 			// same quote char.
 			string result = StringUtils.Trim(value);
-			if (!StringUtils.IsEmpty(result) && Array.IndexOf(GetQuoteSymbols(), result[0]) > -1 && Array.IndexOf(GetQuoteSymbols(), result[result.Length - 1]) > -1)
+			if (!StringUtils.IsEmpty(result) && result.Length > 1 && Array.IndexOf(GetQuoteSymbols(), result[0]) > -1 && Array.IndexOf(GetQuoteSymbols(), result[result.Length - 1]) > -1)
 			{
 				return result.Substring(1, (result.Length - 2));
 			}
