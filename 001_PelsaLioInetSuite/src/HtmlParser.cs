@@ -518,7 +518,7 @@ namespace PelsaLio.InetSuite {
 							} else if ((length - 1 > 0) && !html[(int)counter + 1].Equals('>')) {
 								lexem = lexem + html[(int)counter].ToString();
 							}
-						} else {
+						} else if (NeedParseText()) {
 							theText = theText + html[(int)counter].ToString();
 						}
 						break;
