@@ -58,10 +58,15 @@ namespace PelsaLio.InetSuite
 			} 
 			else 
 			{
-				// Any mismatch resets progress to zero. After a full match, the next char also
-				// resets it, because lexemCount is no longer below Length. A completed match is
+				// Any mismatch falls back to the longest shorter prefix of the lexem that still ends
+				// at this char, or to zero. After a full match, the next char also falls back,
+				// because lexemCount is no longer below Length. A completed match is
 				// therefore reported for exactly one char.
-				lexemCount = 0;
+				string seen = lexem.Substring(0, lexemCount) + key;
+				int k = Math.Max(0, Math.Min(lexemCount, lexem.Length - 1));
+				while (k > 0 && !seen.EndsWith(lexem.Substring(0, k), StringComparison.Ordinal))
+					k--;
+				lexemCount = k;
 			}
 		}
 		/// <summary>Initializes a new instance of the <see cref="PelsaLio.InetSuite.TagLexemChecker"></see> class.</summary>
