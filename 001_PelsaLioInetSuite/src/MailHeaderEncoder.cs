@@ -145,8 +145,22 @@ namespace PelsaLio.InetSuite
 						bytes[i2] = 32;
 					}
 				}
+				// The stream keeps the spaces too, for the later whole-field pass.
+				decodedStream.Position -= bytes.Length;
+				decodedStream.Write(bytes, 0, bytes.Length);
 			}
 			return Translator.GetString(bytes, charSet);
+		}
+
+		private static string AppendPlainText(string text, bool afterWord, Stream decodedStream)
+		{
+			// Whitespace between two encoded words is not part of the text.
+			if (!(afterWord && text.Trim().Length == 0))
+			{
+				byte[] bytes = Translator.GetBytes(text, "utf-8");
+				decodedStream.Write(bytes, 0, bytes.Length);
+			}
+			return text;
 		}
 
 		private static EncodeMethod EncodingNameToType(char encodingName)
@@ -236,7 +250,7 @@ namespace PelsaLio.InetSuite
 
 				while (encodedWordStart >= 0)
 				{
-					decodedField += tmpField.Substring(curPartStart, encodedWordStart - curPartStart);
+					decodedField += AppendPlainText(tmpField.Substring(curPartStart, encodedWordStart - curPartStart), decoded, decodedStream);
 					curPartStart = encodedWordStart;
 
 					int charsetEnd = tmpField.IndexOf("?", encodedWordStart + "=?".Length);
@@ -271,7 +285,7 @@ namespace PelsaLio.InetSuite
 									// On a malformed word, "=?" is emitted literally and scanning
 									// resumes just after it.
 									curPartStart = encodedWordStart + "=?".Length;
-									decodedField += "=?";
+									decodedField += AppendPlainText("=?", false, decodedStream);
 								}
 
 								// The remainder is re-based, so indices restart at 0.
@@ -285,11 +299,11 @@ namespace PelsaLio.InetSuite
 
 					// No complete encoded word is left: copy the rest and stop.
 					encodedWordStart = -1;
-					decodedField += tmpField.Substring(curPartStart);
+					decodedField += AppendPlainText(tmpField.Substring(curPartStart), false, decodedStream);
 				}
 
 				// The whole stream is re-translated as one utf-8 sequence, so characters split
-				// across words join up. The result holds only the encoded words' bytes.
+				// across words join up. The stream also holds the plain text around the words.
 				if (decoded && allOnlyUtf8 != false)
 				{
 					decodedStream.Position = 0;
