@@ -239,7 +239,7 @@ namespace PelsaLio.InetSuite
             catch
             {
                 // In Ignore mode a failed decode starts over and copies the raw bytes without
-                // decoding; in any other mode except Stop the error is swallowed and the
+                // decoding; in any other mode except Stop and Raise the error is swallowed and the
                 // destination keeps whatever was partly written.
                 if (this.MailMessage.ErrorProcessing == MessageErrorProcessing.Ignore)
                 {
@@ -248,7 +248,7 @@ namespace PelsaLio.InetSuite
                     encoder.EncodeMethod = EncodeMethod.None;
                     encoder.Decode(source, destination);
                 }
-                else if (this.MailMessage.ErrorProcessing == MessageErrorProcessing.Stop)
+                else if ((this.MailMessage.ErrorProcessing == MessageErrorProcessing.Stop) || (this.MailMessage.ErrorProcessing == MessageErrorProcessing.Raise))
                 {
                     throw;
                 }
