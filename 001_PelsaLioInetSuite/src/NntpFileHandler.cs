@@ -47,7 +47,7 @@ namespace PelsaLio.InetSuite
 			}
 
 			Int32 articleNo = StringUtils.StrToIntDef(parts[0], 0);
-			String messageID = Encoder.Decode(parts[1], EncodeMethod.Base64);
+			String messageID = Encoder.Decode(parts[1].Replace('-', '/'), EncodeMethod.Base64);
 
 			if (articleNo < 1 || StringUtils.IsEmpty(messageID))
 			{
@@ -77,7 +77,7 @@ namespace PelsaLio.InetSuite
 
 		private String GenerateArticleName(Int32 articleNo, String messageID)
 		{
-			return articleNo.ToString("0000000") + "_" + Encoder.EncodeToString(messageID, EncodeMethod.Base64) + ".MSG";
+			return articleNo.ToString("0000000") + "_" + Encoder.EncodeToString(messageID, EncodeMethod.Base64).Replace('/', '-') + ".MSG";
 		}
 
 		private void DoGetGroupInfo(Object sender, NntpGetGroupInfoEventArgs e)
@@ -146,7 +146,7 @@ namespace PelsaLio.InetSuite
 					String filePath = dir + GenerateArticleName(counter, e.MessageID);
 					try
 					{
-						if (!File.Exists(filePath))
+						if (!File.Exists(filePath) && Directory.GetFiles(dir, counter.ToString("0000000") + "_*.MSG").Length == 0)
 						{
 							using (Stream stream = new FileStream(filePath, FileMode.CreateNew, FileAccess.Write))
 							{
