@@ -132,6 +132,7 @@ namespace PelsaLio.InetSuite
 			string paramType = StringUtils.UpperCase(str[0]);
 			if (paramType == "USER")
 			{
+				connection.isAuthorized = false;
 				connection.userName = str[1];
 				SendResponse(connection, command, "381 PASS required");
 			}
