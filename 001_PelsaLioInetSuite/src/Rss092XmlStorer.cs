@@ -28,9 +28,9 @@ namespace PelsaLio.InetSuite
 				XmlUtils.SetAttributeValue(categoryNode, "domain", item.Category.Domain);
 			}
 
-			// Unlike category and source, only Value decides; an enclosure with a url but empty
-			// text is left out.
-			if (!StringUtils.IsEmpty(item.Enclosure.Value))
+			// Like source, the element is written when either the text or the url is present, so
+			// an enclosure with a url but empty text is kept.
+			if (!StringUtils.IsEmpty(item.Enclosure.Value) || !StringUtils.IsEmpty(item.Enclosure.Url))
 			{
 				XmlNode enclosureNode = root.OwnerDocument.CreateElement("enclosure");
 				root.AppendChild(enclosureNode);
