@@ -705,7 +705,7 @@ namespace PelsaLio.InetSuite
 		// Appends data from a source stream to an existing file
 		public void AppendFile(Stream source, string destinationFile)
 		{
-			InternalPutData(source, destinationFile, GetFileSizeSilent(destinationFile), -1,
+			InternalPutData(source, destinationFile, Math.Max(0L, GetFileSizeSilent(destinationFile)), -1,
 				Constants.Fxf_Write | Constants.Fxf_Creat);
 		}
 
