@@ -57,7 +57,7 @@ namespace PelsaLio.InetSuite
 
 				result.FileName = fileInfo.Name;
 				result.Attributes.SetDate(
-					fileInfo.LastWriteTimeUtc, fileInfo.LastWriteTime);
+					fileInfo.LastAccessTimeUtc, fileInfo.LastWriteTimeUtc);
 				if (fileInfo.IsReadOnly)
 				{
 					result.Attributes.SetPermissions(SFtpFilePermissions.OwnerRead
