@@ -903,8 +903,8 @@ namespace PelsaLio.InetSuite {
 			}
 
 			PutResponseHeader(SFtpCommand.Status, requestId,
-				4 + 4 + mes.Length + 
-				4 + lang.Length, packet);
+				connection.ProtocolVersion >= 3 ? 4 + 4 + mes.Length + 
+				4 + lang.Length : 4, packet);
 
 			packet.PutInt(statusCode);
 
