@@ -503,8 +503,11 @@ namespace PelsaLio.InetSuite
 		{
 			// Only the tracked connections and users are cleared. The white, black and locked
 			// lists stay as they are.
-			this.Connections.Clear();
-			this.Users.Clear();
+			lock (this)
+			{
+				this.Connections.Clear();
+				this.Users.Clear();
+			}
 		}
 
 		/// <summary>
