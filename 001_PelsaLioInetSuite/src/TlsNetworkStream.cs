@@ -241,10 +241,11 @@ namespace PelsaLio.InetSuite
 					(this.sspiResult != SspiReturnCode.AuthContinueNeeded) &&
 					(buffer != null))
 				{
-					this.sspiBuffer.SetLength(0);
-					this.Sspi.Encrypt(buffer, this.sspiBuffer, bufferSize);
-					StreamUtils.Copy(sspiBuffer, writeData, sspiBuffer.Length);
-					this.sspiBuffer.Position = 0;
+					using (MemoryStream encrypted = new MemoryStream())
+					{
+						this.Sspi.Encrypt(buffer, encrypted, bufferSize);
+						StreamUtils.Copy(encrypted, writeData, encrypted.Length);
+					}
 				}
 				else
 				{
