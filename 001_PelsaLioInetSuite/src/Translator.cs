@@ -398,9 +398,8 @@ namespace PelsaLio.InetSuite
 		/// <returns>The encoding name for a specified code page</returns>
 		public static string GetCharSet(int codePage)
 		{
-			// This returns the readable EncodingName, not the WebName, so the result may not work
-			// as input to GetCodePage.
-			return GetEncoding(codePage).EncodingName;
+			// This returns the WebName, so the result can be used as input to GetCodePage.
+			return GetEncoding(codePage).WebName;
 		}
 
 		#endregion
