@@ -743,7 +743,7 @@ namespace PelsaLio.InetSuite
                 }
                 if (seenChanged)
                 {
-                    seenChanged = ((messageItem.Flags & MailMessageFlags.Seen) == 0);
+                    seenChanged = ((messageItem.Flags & MailMessageFlags.Seen) == 0) && !connection.ReadOnlyAccess;
                     if (seenChanged)
                     {
                         messageItem.Flags |= MailMessageFlags.Seen;
@@ -1360,7 +1360,7 @@ namespace PelsaLio.InetSuite
 
                 if (!silent && args.Success)
                 {
-                    SendResponse(connection, parameters.Command, "* {0} FETCH FLAGS ({1})", new object[] {item.ID, 
+                    SendResponse(connection, parameters.Command, "* {0} FETCH (FLAGS ({1}))", new object[] {item.ID, 
                         ImapUtils.GetStrByImapMessageFlags(item.Flags)});
                 }
             }
