@@ -32,6 +32,11 @@ namespace InetSuite.Tests
             Assert.Equal(2, parser.Tables[0].Border);
             Assert.Equal(2, parser.Tables[0].Rows.Count);
             Assert.Equal(2, parser.Tables[0].Rows[1].Cells.Count);
+
+            parser = new HtmlParser();
+            parser.Parse("<body>a/b <!-- note ---><a href=\"c.html\">link</a></body>");
+            Assert.Single(parser.Links);
+            Assert.Equal("link", parser.Links[0].LinkText);
         }
 
         [Fact]
@@ -57,6 +62,9 @@ namespace InetSuite.Tests
             Assert.Equal("yes", list.GetFieldValue("x-test"));
             Assert.Equal("X-Test: yes", source[source.IndexOf("") - 1]);
             Assert.Equal(-1, list.GetFieldIndex("Missing"));
+
+            list.Parse(0, new ArrayList(new string[] { "Content-Type: text/plain; charset=\"", "" }));
+            Assert.Equal("\"", list.GetFieldValueItem(list.GetFieldValue("Content-Type"), "charset"));
         }
 
         // RFC 6376, 3.4.5.
@@ -122,10 +130,16 @@ namespace InetSuite.Tests
             using (GZipDeflateStream deflate = new GZipDeflateStream(compressed))
             {
                 deflate.Write(input, 0, input.Length);
+                deflate.Close();
             }
             byte[] gz = compressed.ToArray();
             Assert.True(gz.Length < input.Length);
             Assert.Equal(input, Inflate(gz));
+            // A second member right after the first shows that the trailer was written once.
+            byte[] twice = new byte[gz.Length * 2];
+            gz.CopyTo(twice, 0);
+            gz.CopyTo(twice, gz.Length);
+            Assert.Equal(input.Length * 2, Inflate(twice).Length);
 
             string file = Path.GetTempFileName();
             File.WriteAllBytes(file, input);
