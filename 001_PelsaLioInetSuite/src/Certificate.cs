@@ -756,9 +756,9 @@ namespace PelsaLio.InetSuite
 				ms.Position = 0;
 
 				blob.FromStream(ms);
-				// 65537 is the same X.509 and PKCS#7 encoding combination used in the other
-				// constructor.
-				IntPtr createdPtr = CryptWin32.CertCreateCertificateContext(65537, blob.Data, blob.DataSize);
+				IntPtr createdPtr = CryptWin32.CertCreateCertificateContext(
+					CryptEncodingTypes.PKCS_7_ASN_ENCODING |
+					CryptEncodingTypes.X509_ASN_ENCODING, blob.Data, blob.DataSize);
 				this.ContextPtr = CryptWin32.CertDuplicateCertificateContext(createdPtr);
 				if (createdPtr != IntPtr.Zero)
 				{
