@@ -80,8 +80,8 @@ namespace GSGWatcher
                     try
                     {
                         SmtpServer objSMTPServer = null;
-                        SmtpServer objSMTPServer1 = null;
-                        objSMTPServer1 = new SmtpServer();
+                        SmtpServer objSMTPServerIn = null;
+                        objSMTPServerIn = new SmtpServer();
                         objSMTPServer = new SmtpServer();
 
 
@@ -241,8 +241,6 @@ namespace GSGWatcher
                                 }
                                 catch (Exception ex)
                                 {
-                                    string strEx = ex.Message;
-
                                     if ((!bErrorLogged) || (nErrType != 4))
                                     {
                                         m_objEventLogger.fnLog("Exception while binding, exception : " + ex.Message, KEventLogger.ERROR, false);
@@ -284,8 +282,8 @@ namespace GSGWatcher
                                     nPortIn = Convert.ToInt32(strPortIn);
                                 }
 
-                                objSMTPServer1.LocalBinding = strIP;
-                                objSMTPServer1.Port = nPortIn;
+                                objSMTPServerIn.LocalBinding = strIP;
+                                objSMTPServerIn.Port = nPortIn;
 
                                 //Handle TLS Mode
                                 ServerTlsMode nSTLsModeIn = ServerTlsMode.None;
@@ -307,12 +305,12 @@ namespace GSGWatcher
                                             nSTLsModeIn = ServerTlsMode.None;
                                             break;
                                     }
-                                    objSMTPServer1.UseTls = nSTLsModeIn;
+                                    objSMTPServerIn.UseTls = nSTLsModeIn;
                                 }
 
-                                if (objSMTPServer1.UseTls != ServerTlsMode.None)
+                                if (objSMTPServerIn.UseTls != ServerTlsMode.None)
                                 {
-                                    objSMTPServer1.TlsFlags = PelsaLio.InetSuite.Sspi.TlsFlags.IgnoreInvalidCertificate;  // ssl config
+                                    objSMTPServerIn.TlsFlags = PelsaLio.InetSuite.Sspi.TlsFlags.IgnoreInvalidCertificate;  // ssl config
                                 }
 
                                 try
@@ -320,9 +318,9 @@ namespace GSGWatcher
                                     // This is the same bind test as the outgoing path, but with no
                                     // client probe before it. Success here means nothing holds the
                                     // incoming address and port.
-                                    objSMTPServer1.Start();
-                                    objSMTPServer1.Stop();
-                                    objSMTPServer1.Dispose();
+                                    objSMTPServerIn.Start();
+                                    objSMTPServerIn.Stop();
+                                    objSMTPServerIn.Dispose();
 
                                     // This is the same reset for the incoming path, so code 21 is
                                     // logged again once the gateway holds the port.
@@ -356,7 +354,6 @@ namespace GSGWatcher
                                 }
                                 catch (Exception ex)
                                 {
-                                    string strEx = ex.Message;
                                     if ((!bErrorLogged) || (nErrTypeIn != 41))
                                     {
                                         m_objEventLogger.fnLog("Exception while binding incoming, exception : " + ex.Message, KEventLogger.ERROR, false);
