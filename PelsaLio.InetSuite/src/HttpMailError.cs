@@ -11,7 +11,7 @@ namespace PelsaLio.InetSuite
         /// <summary>
         /// Creates HttpMailError exception.
         /// </summary>
-        public HttpMailError(string message, int errorCode, string[] responseText): base(
+        public HttpMailError(string message, int errorCode, string responseText): base(
             message, errorCode, responseText)
         {
         }
@@ -19,7 +19,7 @@ namespace PelsaLio.InetSuite
         /// <summary>
         /// Creates HttpMailError exception.
         /// </summary>
-        public HttpMailError(string message, int errorCode, string[] responseText, Exception innerException): base(
+        public HttpMailError(string message, int errorCode, string responseText, Exception innerException): base(
             message, errorCode, responseText, innerException)
         {
         }
